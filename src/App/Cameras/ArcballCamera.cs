@@ -94,6 +94,15 @@ namespace App.Cameras {
                 return DragActive;
             }
         }
+
+        /// <summary>
+        /// The eye in the space of <see cref="GetProjection"/>
+        /// </summary>
+        public Vector3 ViewCenter {
+            get {
+                return Vector3.Transform(Vector3.Zero, GetProjection());
+            }
+        }
         #endregion
 
         public void Zoom(float value) {
@@ -195,6 +204,14 @@ namespace App.Cameras {
             Quaternion q = new Quaternion(cross.X, cross.Y, cross.Z, dot);
 
             return q;
+        }
+
+        /// <summary>
+        /// The projection the scene draws with
+        /// </summary>
+        public Matrix GetProjection() {
+
+            return scene.Effect.Projection;
         }
 
         public Matrix GetRotationMatrix() {

@@ -107,7 +107,7 @@ namespace App.Cameras
         /// <summary>
         /// Scene root
         /// </summary>
-        public static SceneRoot Root;
+        public static IScene Root;
         /// <summary>
         /// Arc Ball Object
         /// </summary>
@@ -124,34 +124,5 @@ namespace App.Cameras
         Right = 2,
         Top = 3,
         Bottom = 4
-    }
-}
-namespace Poly2Tri
-{
-    public interface Triangulatable
-    {
-        void Prepare(TriangulationContext tcx);
-        IList<TriangulationPoint> Points { get; }
-        IList<DelaunayTriangle> Triangles { get; }
-        void AddTriangle(DelaunayTriangle t);
-        void AddTriangles(IEnumerable<DelaunayTriangle> list);
-        void ClearTriangles();
-        TriangulationMode TriangulationMode { get; }
-    }
-    public enum Orientation
-    {
-        CW,
-        CCW, 
-        Collinear
-    }
-    public enum TriangulationAlgorithm
-    {
-        DTSweep
-    }
-    public enum TriangulationMode
-    {
-        Unconstrained,
-        Constrained,
-        Polygon
     }
 }

@@ -103,8 +103,8 @@ namespace App.Cameras
                     obj.LoadContent(_device);
 
                 _dict.Add(obj.Id, obj);
-                obj.Satellites.Added += OnAdded;
-                obj.Satellites.Removed += OnRemoved;
+                obj.Satellites.ItemAdded += OnAdded;
+                obj.Satellites.ItemRemoved += OnRemoved;
                 obj.PropertyChanged += OnTransformsChanged;
 
                 foreach (SceneObject s in obj.Satellites)

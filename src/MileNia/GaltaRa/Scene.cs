@@ -72,6 +72,7 @@ namespace MileNia.GaltaRa {
                               EulerAngles = new Vector3((Single) (-Math.PI/2), 0, 0),
                           };
             SceneGlobals.Camera = ArcBall;
+            SceneGlobals.Root = this;
 
             _background.LoadContent(device);
 
@@ -333,7 +334,7 @@ namespace MileNia.GaltaRa {
                 if (ShowDebugInfo) {
                     GeometricObject a = o as GeometricObject;
                     if (a == null) continue;
-                    vertexCount += a.Vertices(true, false).Length;
+                    vertexCount += a.GetVertexPositions(true, false).Length;
                 }
             }
 

@@ -49,15 +49,15 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 _size = value;
-                SetChanged(true);
+                NotifyPropertyChanged(true);
             }
         }
 
         #region Public Methods
-        public override void BuildGeometry(GraphicsDevice device)
+        public override void LoadContent(GraphicsDevice device)
         {
             LoadTextureFromFile(device);
-            base.BuildGeometry(device);
+            base.LoadContent(device);
 
             AddIndex(CurrentVertex + 0); AddIndex(CurrentVertex + 1); AddIndex(CurrentVertex + 2);
             AddIndex(CurrentVertex + 2); AddIndex(CurrentVertex + 3); AddIndex(CurrentVertex + 0);
@@ -107,7 +107,7 @@ namespace MileNia.GaltaRa.Geometric
             AddVertex(points[6], n);
             AddVertex(points[2], n);
 
-            FlushBuffers(device);
+            CreateBuffers(device);
         }
 
         /// <summary>
@@ -198,24 +198,24 @@ namespace MileNia.GaltaRa.Geometric
             }
         }
 
-        public override void ResetEffect(BasicEffect ef)
+        public override void DrawSelection(BasicEffect ef)
         {
             _effect.TextureEnabled = false;
-            base.ResetEffect(ef);
+            base.DrawSelection(ef);
         }
 
-        public override void SetTexture(string fileName, bool autoDeleteTexture)
+        public override void SetImage(string fileName, bool autoDeleteTexture)
         {
-            base.SetTexture(fileName, autoDeleteTexture);
+            base.SetImage(fileName, autoDeleteTexture);
             _textureFile = fileName;
             _autoDeleteTexture = autoDeleteTexture;
             _texture = null;
-            SetChanged(true);
+            NotifyPropertyChanged(true);
         }
 
-        public override void SetTexture(Image texture)
+        public override void SetImage(Image texture)
         {
-            base.SetTexture(texture);
+            base.SetImage(texture);
             _textureBitmap = new Bitmap(texture);
             const int reduceSize = 1024;
             var maxEdge = Math.Max(_textureBitmap.Size.Width, _textureBitmap.Size.Height);
@@ -233,7 +233,7 @@ namespace MileNia.GaltaRa.Geometric
                 }
                 _textureBitmap = destTexture;
             }
-            SetChanged(true);
+            NotifyPropertyChanged(true);
         }
         #endregion
 

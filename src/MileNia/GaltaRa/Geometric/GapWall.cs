@@ -101,7 +101,7 @@ namespace MileNia.GaltaRa.Geometric
             ComputeHeights();
             InsertMissingWallSegments();
             Bake();
-            CreateVertices(graphicsDevice);
+            CreateBuffers(graphicsDevice);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace MileNia.GaltaRa.Geometric
             List<string> interGapsIDs = new List<string>();
             foreach (SceneObject obj in Satellites)
             {
-                if (obj.Tag == StringTable.GetString(564))
+                if (obj.Tag == StringTable.Get(564))
                     interGapsIDs.Add(obj.Id);
             }
             foreach (string gapId in interGapsIDs)

@@ -18,7 +18,6 @@ namespace MileNia.GaltaRa.Geometric
     [XmlInclude(typeof(Pipe))]
     [XmlInclude(typeof(SmoothCurve))]
     [XmlInclude(typeof(Loft))]
-    [XmlInclude(typeof(Wall))]
     [XmlInclude(typeof(Sphere))]
     [XmlInclude(typeof(Line))]
     [XmlInclude(typeof(GapWall))]

@@ -44,7 +44,7 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 _createInnerSide = value;
-                RecreateGeometricObject(true);
+                NotifyPropertyChanged(true);
             }
         }
 
@@ -95,15 +95,15 @@ namespace MileNia.GaltaRa.Geometric
 
         #region GeometricObject Overrides
 
-        public override void Initialize(GraphicsDevice g)
+        public override void LoadContent(GraphicsDevice g)
         {
-            base.Initialize(g);
+            base.LoadContent(g);
 
             _guide = new SmoothCurve("", _points, Color.Cyan, _smoothness);
-            _guide.CreateSmoothPoints();
+            _guide.RebuildSmoothPoints();
             GenerateCenterline();
             BuildMesh();
-            SetVertexBuffer(_device);
+            CreateBuffers(_device);
         }
 
         public override void Draw(BasicEffect e)
@@ -111,7 +111,7 @@ namespace MileNia.GaltaRa.Geometric
             ApplyEffect(e);
 
             base.Draw(_effect);
-            ResetEffect(_effect);
+            DrawSelection(_effect);
         }
         #endregion
         #region Common
@@ -372,7 +372,7 @@ namespace MileNia.GaltaRa.Geometric
             {
                 _radius = value;
                 CreatePipeProfile();
-                RecreateGeometricObject(true);
+                NotifyPropertyChanged(true);
             }
         }
 

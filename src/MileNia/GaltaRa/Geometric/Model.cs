@@ -226,7 +226,7 @@ public sealed class Model : GeometricObject
 		}
 	}
 
-	public override Vector3[] GetVertices(bool worldTransformed, bool scaled)
+	public override Vector3[] GetVertexPositions(bool worldTransformed, bool scaled)
 	{
 		Dictionary<string, object> curDict = (Dictionary<string, object>)_model.Tag;
 		if (curDict == null)

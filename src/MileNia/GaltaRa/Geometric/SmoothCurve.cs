@@ -175,6 +175,10 @@ namespace MileNia.GaltaRa.Geometric
                 newSegment.LoadContent(device);
                 _segments.Add(newSegment);
             }
+            // The samples are kept as vertices with no triangles, so picking finds nothing to hit.
+            foreach (Vector3 point in _smoothPoints)
+                AddVertex(point, Vector3.Zero);
+            CreateBuffers(device);
             // The box spans the sampled points, which can bulge past the input points.
             _boundingBox = BoundingBox.CreateFromPoints(_smoothPoints);
         }

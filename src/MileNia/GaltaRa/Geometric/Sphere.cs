@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using MileNia.GaltaRa;
-using MileNia.GaltaRa.UI;
-using Microsoft.Xna.Framework.Design;
 
 using System.Xml.Serialization;
 
@@ -59,9 +57,9 @@ namespace MileNia.GaltaRa.Geometric
             }
         }
 
-        public override void BuildMesh(GraphicsDevice device)
+        public override void LoadContent(GraphicsDevice device)
         {
-            base.BuildMesh(device);
+            base.LoadContent(device);
 
             if (_tessellation < 3)
                 throw new ArgumentOutOfRangeException("tessellation");
@@ -130,7 +128,7 @@ namespace MileNia.GaltaRa.Geometric
             }
 
             // We're done. Copy everything into the mesh.
-            UpdateMesh(_device);
+            CreateBuffers(_device);
         }
     }
 }
