@@ -207,7 +207,7 @@ namespace App.Cameras
             reference.Normalize();
 
             float dot = Vector3.Dot(from, to);
-            float side = Vector3.Dot(from, reference);
+            float side = Vector3.Dot(Vector3.Cross(from, to), reference);
 
             dot = MathHelper.Clamp(dot, -1.0f, 1.0f);
             double angle = Math.Acos(dot);

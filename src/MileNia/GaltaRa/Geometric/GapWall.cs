@@ -343,6 +343,7 @@ namespace MileNia.GaltaRa.Geometric
         /// </summary>
         private void ComputeHeights()
         {
+            _heights.Clear();
             _heights.Add(0);
 
             foreach (Gap gap in _gaps)

@@ -168,7 +168,8 @@ namespace MileNia.GaltaRa.Geometric
             RebuildSmoothPoints();
 
             // One Line per consecutive pair of samples, so n samples give n - 1 lines, named from
-            // _Line1 up.
+            // _Line1 up. A reload replaces the earlier lines.
+            _segments.Clear();
             for (int i = 1; i < _smoothPoints.Count; i++)
             {
                 Line newSegment = new Line(_id + "_Line" + i,_smoothPoints[i-1],_smoothPoints[i],_color);
