@@ -30,10 +30,14 @@ namespace Microsoft.Xna.Framework.Content
         public IServiceProvider ServiceProvider { get; private set; }
         public string RootDirectory { get; set; }
 
-        /// <summary>Reads RootDirectory/assetName.xnb; a SpriteFont needs only the file.</summary>
+        /// <summary>
+        /// Reads RootDirectory/assetName.xnb, a relative root being taken from the program's folder as
+        /// XNA does; a SpriteFont needs only the file.
+        /// </summary>
         public T Load<T>(string assetName)
         {
-            string path = Path.Combine(RootDirectory, assetName.Replace('\\', '/')) + ".xnb";
+            string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RootDirectory);
+            string path = Path.Combine(root, assetName.Replace('\\', '/')) + ".xnb";
             if (!File.Exists(path))
                 throw new ContentLoadException("Error loading \"" + assetName + "\". File not found.");
             if (typeof(T) == typeof(SpriteFont))

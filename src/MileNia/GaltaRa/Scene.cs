@@ -362,7 +362,7 @@ namespace MileNia.GaltaRa {
 
         public void Clear() {
             BoundingSphere boundingSphere = BoundingSphere.CreateFromBoundingBox(GetBounds());
-            _worldMatrix = Matrix.CreateTranslation(boundingSphere.Center);
+            _worldMatrix = Matrix.CreateTranslation(-boundingSphere.Center);
             SetParamsToEffect();
             var matrix = new BoundingFrustum( _effect.View * _effect.Projection);
             Vector3[] vs = matrix.GetCorners();                                                                           
