@@ -425,6 +425,7 @@ namespace MileNia.GaltaRa {
 
         public void Merge(IScene source) {
             _sceneObjects = source.SceneObjects;
+            _sceneObjects.Device = _device;
             _sceneObjects.Changed += OnSelectedStateChanged;
             _sceneObjects.SelectionChanged += HandleObjectSelected;
         }
