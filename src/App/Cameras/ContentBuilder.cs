@@ -1,7 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Build.Construction;
-using Microsoft.Build.Evaluation;
 using Microsoft.Build.Execution;
 using Microsoft.Build.Framework;
 
@@ -16,7 +17,7 @@ namespace App.Cameras
         private const string PipelineTargets = "Microsoft.Xna.ContentPipeline.targets";
 
         private readonly string _buildDirectory;
-        private readonly Project _project;
+        private readonly ProjectRootElement _project;
         private readonly ErrorLogger _errorLogger = new ErrorLogger();
 
         public ContentBuilder()
@@ -24,13 +25,10 @@ namespace App.Cameras
             _buildDirectory = Path.Combine(Path.Combine(Path.GetTempPath(), "ContentBuilder"), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_buildDirectory);
 
-            // The pipeline's targets lie beside the XNA assembly.
-            string pipelineDirectory = Path.GetDirectoryName(typeof(Microsoft.Xna.Framework.Vector3).Assembly.Location);
-            ProjectRootElement root = ProjectRootElement.Create(Path.Combine(_buildDirectory, "content.contentproj"));
-            root.AddImport(Path.Combine(pipelineDirectory, PipelineTargets));
-
-            _project = new Project(root);
-            _project.SetProperty("OutputPath", BinariesDir + Path.DirectorySeparatorChar);
+            // The pipeline's targets lie beside the XNA assembly, in the program's folder.
+            _project = ProjectRootElement.Create(Path.Combine(_buildDirectory, "content.contentproj"));
+            _project.AddImport(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PipelineTargets));
+            _project.AddProperty("OutputPath", BinariesDir + Path.DirectorySeparatorChar);
             _project.AddItem("Reference", typeof(ContentBuilder).Assembly.Location);
         }
 
@@ -47,7 +45,8 @@ namespace App.Cameras
         /// </summary>
         public void Clear()
         {
-            _project.RemoveItems(_project.GetItems("Compile"));
+            foreach (ProjectItemElement item in _project.Items.Where(i => i.ItemType == "Compile").ToList())
+                item.Parent.RemoveChild(item);
         }
 
         /// <summary>
@@ -56,12 +55,12 @@ namespace App.Cameras
         /// </summary>
         public void Add(string filename, string name, string importer, string processor)
         {
-            ProjectItem item = _project.AddItem("Compile", Path.GetFullPath(filename))[0];
-            item.SetMetadataValue("Name", name);
+            Dictionary<string, string> metadata = new Dictionary<string, string> { { "Name", name } };
             if (!string.IsNullOrEmpty(importer))
-                item.SetMetadataValue("Importer", importer);
+                metadata.Add("Importer", importer);
             if (!string.IsNullOrEmpty(processor))
-                item.SetMetadataValue("Processor", processor);
+                metadata.Add("Processor", processor);
+            _project.AddItem("Compile", Path.GetFullPath(filename), metadata);
         }
 
         /// <summary>
@@ -72,9 +71,9 @@ namespace App.Cameras
         {
             _errorLogger.Errors.Clear();
 
-            BuildParameters parameters = new BuildParameters(_project.ProjectCollection);
+            BuildParameters parameters = new BuildParameters();
             parameters.Loggers = new ILogger[] { _errorLogger };
-            BuildRequestData request = new BuildRequestData(_project.CreateProjectInstance(), new[] { "Build" });
+            BuildRequestData request = new BuildRequestData(new ProjectInstance(_project), new[] { "Build" });
             BuildResult result = BuildManager.DefaultBuildManager.Build(parameters, request);
 
             if (result.OverallResult == BuildResultCode.Success)
