@@ -185,36 +185,37 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Dispose() { IsDisposed = true; }
     }
 
-    public class VertexBuffer : GraphicsResource
+    /// <summary>Keeps what SetData gave and returns it from GetData.</summary>
+    public abstract class BufferResource : GraphicsResource
     {
-        Array _data;
+        readonly Array _data;
 
-        public VertexBuffer(GraphicsDevice graphicsDevice, Type vertexType, int vertexCount, BufferUsage usage)
+        protected BufferResource(GraphicsDevice graphicsDevice, Type elementType, int count)
         {
             GraphicsDevice = graphicsDevice;
-            _data = Array.CreateInstance(vertexType, vertexCount);
+            _data = Array.CreateInstance(elementType, count);
         }
 
-        public int VertexCount { get { return _data.Length; } }
+        protected int Count { get { return _data.Length; } }
 
         public void SetData<T>(T[] data) where T : struct { Array.Copy(data, _data, Math.Min(data.Length, _data.Length)); }
         public void GetData<T>(T[] data) where T : struct { Array.Copy(_data, data, Math.Min(data.Length, _data.Length)); }
     }
 
-    public class IndexBuffer : GraphicsResource
+    public class VertexBuffer : BufferResource
     {
-        Array _data;
+        public VertexBuffer(GraphicsDevice graphicsDevice, Type vertexType, int vertexCount, BufferUsage usage)
+            : base(graphicsDevice, vertexType, vertexCount) { }
 
+        public int VertexCount { get { return Count; } }
+    }
+
+    public class IndexBuffer : BufferResource
+    {
         public IndexBuffer(GraphicsDevice graphicsDevice, Type indexType, int indexCount, BufferUsage usage)
-        {
-            GraphicsDevice = graphicsDevice;
-            _data = Array.CreateInstance(indexType, indexCount);
-        }
+            : base(graphicsDevice, indexType, indexCount) { }
 
-        public int IndexCount { get { return _data.Length; } }
-
-        public void SetData<T>(T[] data) where T : struct { Array.Copy(data, _data, Math.Min(data.Length, _data.Length)); }
-        public void GetData<T>(T[] data) where T : struct { Array.Copy(_data, data, Math.Min(data.Length, _data.Length)); }
+        public int IndexCount { get { return Count; } }
     }
 
     public class Texture2D : GraphicsResource

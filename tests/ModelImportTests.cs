@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using App.Cameras;
@@ -10,28 +9,21 @@ using Xunit;
 
 namespace MileNia.GaltaRa.Tests
 {
-    public class ModelImportTests : IDisposable
+    public class ModelImportTests : SceneWindow
     {
         private const string Cube = "v -1 -1 -1\nv 1 -1 -1\nv 1 1 -1\nv -1 1 -1\nv -1 -1 1\nv 1 -1 1\nv 1 1 1\nv -1 1 1\n" +
             "f 1 4 3 2\nf 5 6 7 8\nf 1 2 6 5\nf 2 3 7 6\nf 3 4 8 7\nf 4 1 5 8\n";
 
-        private readonly Form _form;
-        private readonly RenderHost _host;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
         public ModelImportTests()
         {
             Directory.CreateDirectory(_folder);
-            _form = new Form { Width = 400, Height = 300 };
-            _host = new RenderHost { Dock = DockStyle.Fill };
-            _form.Controls.Add(_host);
-            _form.Show();
-            Application.DoEvents();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            _form.Dispose();
+            base.Dispose();
             Directory.Delete(_folder, true);
         }
 
@@ -50,23 +42,19 @@ namespace MileNia.GaltaRa.Tests
             Model model = Model.ImportModel("cube", new Vector3(2, 0, 0), file, "Imported" + Constants.Backslash, true);
 
             Assert.NotNull(model);
-            _host.Scene.SceneObjects.Add(model);
-            _host.Refresh();
-            Application.DoEvents();
+            Scene.SceneObjects.Add(model);
+            Paint();
             BoundingBox bounds = model.GetBounds(false, true);
             Assert.Equal(new Vector3(1, -1, -1), bounds.Min);
             Assert.Equal(new Vector3(3, 1, 1), bounds.Max);
             Assert.Equal(36, model.GetVertexPositions(true, false).Length);
 
-            Scene scene = _host.Scene;
-            Vector3 at = scene.Viewport.Project(new Vector3(2, 0, 0), scene.Effect.Projection, scene.Effect.View, scene.WorldMatrix);
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(_host, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0) });
+            Mouse("OnMouseDown", MouseButtons.Left, OnScreen(new Vector3(2, 0, 0)));
             Assert.True(model.IsSelected);
 
             var serializer = new XmlSerializer(typeof(Scene));
             var text = new StringWriter();
-            serializer.Serialize(text, scene);
+            serializer.Serialize(text, Scene);
             var copy = (Model)((Scene)serializer.Deserialize(new StringReader(text.ToString()))).SceneObjects["cube"];
             Assert.Equal(model.ModelName, copy.ModelName);
             Assert.Equal(bounds.Max, copy.GetBounds(false, true).Max);

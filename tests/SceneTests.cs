@@ -1,5 +1,5 @@
 using System;
-using System.Reflection;
+using System.Linq;
 using System.Windows.Forms;
 using App.Cameras;
 using Microsoft.Xna.Framework;
@@ -11,56 +11,12 @@ using Xunit;
 
 namespace MileNia.GaltaRa.Tests
 {
-    /// <summary>
-    /// A window whose RenderHost shows a scene, driven through the control's own mouse events
-    /// </summary>
-    public class SceneTests : IDisposable
+    public class SceneTests : SceneWindow
     {
-        private readonly Form _form;
-        private readonly RenderHost _host;
-
-        public SceneTests()
-        {
-            _form = new Form { Width = 400, Height = 300 };
-            _host = new RenderHost { Dock = DockStyle.Fill };
-            _form.Controls.Add(_host);
-            _form.Show();
-            Application.DoEvents();
-        }
-
-        public void Dispose()
-        {
-            _form.Dispose();
-        }
-
-        private Scene Scene
-        {
-            get { return _host.Scene; }
-        }
-
-        private long Paint()
-        {
-            long before = _host.GraphicsDevice.PrimitivesDrawn;
-            _host.Refresh();
-            Application.DoEvents();
-            return _host.GraphicsDevice.PrimitivesDrawn - before;
-        }
-
-        private void Mouse(string handler, MouseButtons button, Vector3 at, int clicks = 1, int delta = 0)
-        {
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(_host, new object[] { new MouseEventArgs(button, clicks, (int)at.X, (int)at.Y, delta) });
-        }
-
         private void Click(Vector3 at)
         {
             Mouse("OnMouseDown", MouseButtons.Left, at);
             Mouse("OnMouseUp", MouseButtons.Left, at);
-        }
-
-        private Vector3 OnScreen(Vector3 point)
-        {
-            return Scene.Viewport.Project(point, Scene.Effect.Projection, Scene.Effect.View, Scene.WorldMatrix);
         }
 
         private Box AddBox(string id, Vector3 location)
@@ -81,11 +37,11 @@ namespace MileNia.GaltaRa.Tests
             Assert.True(first > 12);
             Assert.Equal(first, Paint());
 
-            _form.ClientSize = new System.Drawing.Size(300, 200);
+            Form.ClientSize = new System.Drawing.Size(300, 200);
             Application.DoEvents();
-            Assert.Equal(_host.ClientSize.Width, _host.GraphicsDevice.Viewport.Width);
-            Assert.Equal(_host.ClientSize.Height, _host.GraphicsDevice.PresentationParameters.BackBufferHeight);
-            Assert.Equal(Vector2.Zero, Scene.ArcBall.ToNormalizedScreen(_host.ClientSize.Width / 2, _host.ClientSize.Height / 2));
+            Assert.Equal(Host.ClientSize.Width, Host.GraphicsDevice.Viewport.Width);
+            Assert.Equal(Host.ClientSize.Height, Host.GraphicsDevice.PresentationParameters.BackBufferHeight);
+            Assert.Equal(Vector2.Zero, Scene.ArcBall.ToNormalizedScreen(Host.ClientSize.Width / 2, Host.ClientSize.Height / 2));
         }
 
         [Fact]
@@ -202,14 +158,27 @@ namespace MileNia.GaltaRa.Tests
 
             BoundingBox bounds = Scene.GetBounds();
             Vector3 centre = OnScreen((bounds.Min + bounds.Max) / 2);
-            Assert.Equal(_host.ClientSize.Width / 2f, centre.X, 0);
-            Assert.Equal(_host.ClientSize.Height / 2f, centre.Y, 0);
+            Assert.Equal(Host.ClientSize.Width / 2f, centre.X, 0);
+            Assert.Equal(Host.ClientSize.Height / 2f, centre.Y, 0);
             foreach (Vector3 corner in new[] { bounds.Min, bounds.Max })
             {
                 Vector3 p = OnScreen(corner);
-                Assert.InRange(p.X, 0, _host.ClientSize.Width);
-                Assert.InRange(p.Y, 0, _host.ClientSize.Height);
+                Assert.InRange(p.X, 0, Host.ClientSize.Width);
+                Assert.InRange(p.Y, 0, Host.ClientSize.Height);
             }
+        }
+
+        [Fact]
+        public void TransparentObjectsDrawAfterOpaqueOnesBackToFront()
+        {
+            Scene.SceneObjects.Add(new Box("near", new Vector3(0, 0, 10), Vector3.One, new Color(255, 0, 0, 100)));
+            Scene.SceneObjects.Add(new Box("solid", Vector3.Zero, Vector3.One, Color.Red));
+            Scene.SceneObjects.Add(new Box("far", new Vector3(0, 0, -10), Vector3.One, new Color(255, 0, 0, 100)));
+            Scene.AddPrimitive(PrimitiveKind.Sphere, false);
+            Paint();
+            Mouse("OnMouseWheel", MouseButtons.None, Vector3.Zero, 0, -120);
+
+            Assert.Equal(new[] { "solid", "far", "near" }, Scene.SceneObjects.Cast<SceneObject>().Select(o => o.Id));
         }
 
         [Fact]
@@ -219,12 +188,12 @@ namespace MileNia.GaltaRa.Tests
             Scene.SetAnimation(true);
             Scene.SelectionColor = Color.Red;
             Application.DoEvents();
-            long held = _host.GraphicsDevice.PrimitivesDrawn;
+            long held = Host.GraphicsDevice.PrimitivesDrawn;
             Application.DoEvents();
-            Assert.Equal(held, _host.GraphicsDevice.PrimitivesDrawn);
+            Assert.Equal(held, Host.GraphicsDevice.PrimitivesDrawn);
             Scene.SetAnimation(false);
             Application.DoEvents();
-            Assert.True(_host.GraphicsDevice.PrimitivesDrawn > held);
+            Assert.True(Host.GraphicsDevice.PrimitivesDrawn > held);
 
             Scene.Background = false;
             Assert.Equal(withBackground - 2, Paint());

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using App.Cameras;
@@ -13,25 +12,8 @@ using Xunit;
 
 namespace MileNia.GaltaRa.Tests
 {
-    public class XmlTests : IDisposable
+    public class XmlTests : SceneWindow
     {
-        private readonly Form _form;
-        private readonly RenderHost _host;
-
-        public XmlTests()
-        {
-            _form = new Form { Width = 400, Height = 300 };
-            _host = new RenderHost { Dock = DockStyle.Fill };
-            _form.Controls.Add(_host);
-            _form.Show();
-            Application.DoEvents();
-        }
-
-        public void Dispose()
-        {
-            _form.Dispose();
-        }
-
         private static void Fill(SceneObjectCollection objects)
         {
             var box = new Box("box", new Vector3(1, 2, 3), new Vector3(2, 2, 2), Color.Orange);
@@ -54,7 +36,7 @@ namespace MileNia.GaltaRa.Tests
         [Fact]
         public void ASceneRoundTripsThroughXmlAndMergesIntoTheLiveScene()
         {
-            Scene original = _host.Scene;
+            Scene original = Scene;
             Fill(original.SceneObjects);
             original.ColorBackgroundTopLeft = Color.Red;
             original.SelectionColor = Color.Orange;
@@ -70,10 +52,9 @@ namespace MileNia.GaltaRa.Tests
             Assert.False(loaded.AnimateSelection);
 
             original.Merge(loaded);
-            _host.Refresh();
-            Application.DoEvents();
+            Paint();
 
-            Scene live = _host.Scene;
+            Scene live = Scene;
             Assert.Equal(before.Count, live.SceneObjects.Count);
             foreach (SceneObject old in before.Values)
             {
@@ -91,16 +72,14 @@ namespace MileNia.GaltaRa.Tests
             Assert.Equal(4, curve.Smoothness);
             Assert.Equal(0.5f, ((Pipe)live.SceneObjects["pipe"]).Radius);
 
-            Vector3 at = live.Viewport.Project(new Vector3(-6, 0, 0), live.Effect.Projection, live.Effect.View, live.WorldMatrix);
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(_host, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0) });
+            Mouse("OnMouseDown", MouseButtons.Left, OnScreen(new Vector3(-6, 0, 0)));
             Assert.True(live.SceneObjects["left"].IsSelected);
         }
 
         [Fact]
         public void AFileThatIsNotASceneFailsAndLeavesTheLiveSceneAsItWas()
         {
-            Scene live = _host.Scene;
+            Scene live = Scene;
             Fill(live.SceneObjects);
             int count = live.SceneObjects.Count;
 
