@@ -28,7 +28,6 @@ namespace Microsoft.Xna.Framework
         public Vector3 ToVector3() { return new Vector3(R / 255f, G / 255f, B / 255f); }
 
         public static Color White { get { return new Color(255, 255, 255); } }
-        public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
         public static Color Green { get { return new Color(0, 128, 0); } }
         public static Color Blue { get { return new Color(0, 0, 255); } }

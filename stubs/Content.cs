@@ -72,7 +72,6 @@ namespace Microsoft.Xna.Framework.Graphics
     public sealed class ModelBone
     {
         public int Index { get; internal set; }
-        public string Name { get; internal set; }
         public ModelBone Parent { get; internal set; }
         public Matrix Transform { get; set; }
     }
@@ -100,7 +99,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public sealed class ModelMesh
     {
-        public string Name { get; internal set; }
         public ModelBone ParentBone { get; internal set; }
         public ModelMeshPartCollection MeshParts { get; internal set; }
     }
@@ -124,7 +122,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             var bones = new List<ModelBone>();
             foreach (ModelBoneContent b in content.Bones)
-                bones.Add(new ModelBone { Index = bones.Count, Name = b.Name, Transform = b.Transform, Parent = b.ParentIndex < 0 ? null : bones[b.ParentIndex] });
+                bones.Add(new ModelBone { Index = bones.Count, Transform = b.Transform, Parent = b.ParentIndex < 0 ? null : bones[b.ParentIndex] });
             Bones = new ModelBoneCollection(bones);
 
             var meshes = new List<ModelMesh>();
@@ -144,7 +142,7 @@ namespace Microsoft.Xna.Framework.Graphics
                     effect.EnableDefaultLighting();
                     parts.Add(new ModelMeshPart { Effect = effect, VertexBuffer = vb, IndexBuffer = ib, NumVertices = vertices.Length, PrimitiveCount = p.Indices.Length / 3 });
                 }
-                meshes.Add(new ModelMesh { Name = m.Name, ParentBone = bones[m.ParentBoneIndex], MeshParts = new ModelMeshPartCollection(parts) });
+                meshes.Add(new ModelMesh { ParentBone = bones[m.ParentBoneIndex], MeshParts = new ModelMeshPartCollection(parts) });
             }
             Meshes = new ModelMeshCollection(meshes);
             Tag = content.Tag;

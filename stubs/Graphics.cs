@@ -11,12 +11,12 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum GraphicsProfile { Reach, HiDef }
     public enum GraphicsDeviceStatus { Normal, Lost, NotReset }
     public enum PrimitiveType { TriangleList, LineList }
-    public enum BufferUsage { None, WriteOnly }
+    public enum BufferUsage { None }
     public enum SurfaceFormat { Color }
     public enum FillMode { Solid, WireFrame }
 
     [Flags]
-    public enum ClearOptions { Target = 1, DepthBuffer = 2, Stencil = 4 }
+    public enum ClearOptions { Target = 1, DepthBuffer = 2 }
 
     public interface IGraphicsDeviceService
     {
@@ -132,8 +132,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public RasterizerState RasterizerState { get; set; }
         public SamplerStateCollection SamplerStates { get; private set; }
         public IndexBuffer Indices { get; set; }
-        public bool IsDisposed { get; private set; }
-
         /// <summary>Stand-in only: the primitives that draw calls have asked for since the device was made.</summary>
         public long PrimitivesDrawn { get; private set; }
 
@@ -174,15 +172,14 @@ namespace Microsoft.Xna.Framework.Graphics
                 DeviceReset(this, EventArgs.Empty);
         }
 
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 
     public abstract class GraphicsResource : IDisposable
     {
         public GraphicsDevice GraphicsDevice { get; protected set; }
-        public bool IsDisposed { get; private set; }
 
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 
     /// <summary>Keeps what SetData gave and returns it from GetData.</summary>

@@ -31,8 +31,6 @@ namespace Microsoft.Xna.Framework
 
         public static Matrix Identity { get { return From(N.Matrix4x4.Identity); } }
 
-        public Vector3 Translation { get { return new Vector3(M41, M42, M43); } }
-
         public static Matrix CreateTranslation(Vector3 position) { return From(N.Matrix4x4.CreateTranslation(position.ToNumerics())); }
         public static Matrix CreateScale(Vector3 scales) { return From(N.Matrix4x4.CreateScale(scales.ToNumerics())); }
         public static Matrix CreateRotationX(float radians) { return From(N.Matrix4x4.CreateRotationX(radians)); }

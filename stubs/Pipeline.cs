@@ -52,7 +52,6 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Graphics
             Children = new List<NodeContent>();
         }
 
-        public string Name { get; set; }
         public NodeContent Parent { get; private set; }
         public Matrix Transform { get; set; }
         public List<NodeContent> Children { get; private set; }
@@ -109,7 +108,7 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Graphics
         {
             var positions = new List<Vector3>();
             var normals = new List<Vector3>();
-            var mesh = new MeshContent { Name = Path.GetFileNameWithoutExtension(filename) };
+            var mesh = new MeshContent();
             var geometry = new GeometryContent();
             int lineNumber = 0;
             foreach (string line in File.ReadAllLines(filename))
@@ -135,7 +134,7 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Graphics
             if (geometry.Indices.Count == 0)
                 throw new InvalidDataException(filename + ": the file holds no faces.");
             mesh.Geometry.Add(geometry);
-            var root = new NodeContent { Name = mesh.Name + "_root" };
+            var root = new NodeContent();
             root.AddChild(mesh);
             return root;
         }
@@ -195,7 +194,6 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Processors
     [Serializable]
     public class ModelBoneContent
     {
-        public string Name;
         public int ParentIndex;
         public Matrix Transform;
     }
@@ -214,7 +212,6 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Processors
     [Serializable]
     public class ModelMeshContent
     {
-        public string Name;
         public int ParentBoneIndex;
         public List<ModelMeshPartContent> MeshParts = new List<ModelMeshPartContent>();
     }
@@ -241,11 +238,11 @@ namespace Microsoft.Xna.Framework.Content.Pipeline.Processors
         static void AddNode(ModelContent model, NodeContent node, int parentIndex)
         {
             int index = model.Bones.Count;
-            model.Bones.Add(new ModelBoneContent { Name = node.Name, ParentIndex = parentIndex, Transform = node.Transform });
+            model.Bones.Add(new ModelBoneContent { ParentIndex = parentIndex, Transform = node.Transform });
             var mesh = node as MeshContent;
             if (mesh != null)
             {
-                var meshContent = new ModelMeshContent { Name = mesh.Name, ParentBoneIndex = index };
+                var meshContent = new ModelMeshContent { ParentBoneIndex = index };
                 foreach (GeometryContent geometry in mesh.Geometry)
                 {
                     var indices = new ushort[geometry.Indices.Count];

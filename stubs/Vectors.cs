@@ -42,8 +42,7 @@ namespace Microsoft.Xna.Framework
         internal N.Vector3 ToNumerics() { return new N.Vector3(X, Y, Z); }
         internal static Vector3 From(N.Vector3 v) { return new Vector3(v.X, v.Y, v.Z); }
 
-        public float Length() { return (float)Math.Sqrt(LengthSquared()); }
-        public float LengthSquared() { return X * X + Y * Y + Z * Z; }
+        public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
 
         public void Normalize() { this = Normalize(this); }
 
@@ -54,7 +53,7 @@ namespace Microsoft.Xna.Framework
         public static void Dot(ref Vector3 a, ref Vector3 b, out float result) { result = Dot(a, b); }
         public static void Subtract(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a - b; }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).Length(); }
-        public static float DistanceSquared(Vector3 a, Vector3 b) { return (a - b).LengthSquared(); }
+        public static float DistanceSquared(Vector3 a, Vector3 b) { float d = Distance(a, b); return d * d; }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z)); }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float amount) { return a + (b - a) * amount; }
