@@ -19,8 +19,6 @@ namespace Microsoft.Xna.Framework
 
         public Color(int r, int g, int b) : this(r, g, b, 255) { }
 
-        public Color(Vector3 color) : this(ToByte(color.X), ToByte(color.Y), ToByte(color.Z), 255) { }
-
         public Color(Vector4 color) : this(ToByte(color.X), ToByte(color.Y), ToByte(color.Z), ToByte(color.W)) { }
 
         static int ToByte(float value) { return (int)Math.Round(MathHelper.Clamp(value, 0, 1) * 255); }

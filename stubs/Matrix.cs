@@ -74,7 +74,7 @@ namespace Microsoft.Xna.Framework
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float X;
         public float Y;
@@ -93,11 +93,5 @@ namespace Microsoft.Xna.Framework
         public static Quaternion CreateFromRotationMatrix(Matrix matrix) { return From(N.Quaternion.CreateFromRotationMatrix(matrix.ToNumerics())); }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) { return From(a.ToNumerics() * b.ToNumerics()); }
-        public static bool operator ==(Quaternion a, Quaternion b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public bool Equals(Quaternion other) { return this == other; }
-        public override bool Equals(object obj) { return obj is Quaternion && this == (Quaternion)obj; }
-        public override int GetHashCode() { return ToNumerics().GetHashCode(); }
     }
 }
