@@ -15,7 +15,8 @@ namespace Microsoft.Xna.Framework
 
         public static Vector2 Zero { get { return new Vector2(); } }
 
-        public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
+        public float Length() { return (float)Math.Sqrt(LengthSquared()); }
+        public float LengthSquared() { return X * X + Y * Y; }
 
         public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
     }

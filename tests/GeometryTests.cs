@@ -41,6 +41,11 @@ namespace MileNia.GaltaRa.Tests
             bounds = box.GetBounds(false, true);
             AssertNear(new Vector3(-2, -2, -2), bounds.Min);
             AssertNear(new Vector3(2, 2, 2), bounds.Max);
+
+            box.Angle = new Vector3(0, 0, MathHelper.PiOver2 / 2);
+            bounds = box.GetBounds(false, true);
+            AssertNear(new Vector3(-2.8284f, -2.8284f, -2), bounds.Min);
+            AssertNear(new Vector3(2.8284f, 2.8284f, 2), bounds.Max);
         }
 
         [Fact]
@@ -110,6 +115,12 @@ namespace MileNia.GaltaRa.Tests
             long before = objects.Device.PrimitivesDrawn;
             curve.Draw(new BasicEffect(objects.Device));
             Assert.Equal(8, objects.Device.PrimitivesDrawn - before);
+
+            var moved = new SmoothCurve("moved", points, Color.Blue, 1) { Color = Color.Red, Location = new Vector3(0, 0, 5) };
+            objects.Add(moved);
+            Assert.Equal(Color.Red, moved.Color);
+            Assert.Equal(new Vector3(0, 0, 5), moved.Location);
+            AssertNear(new Vector3(0, 0, 5), moved.GetBounds(false, true).Min);
         }
 
         [Fact]
@@ -124,13 +135,26 @@ namespace MileNia.GaltaRa.Tests
             AssertNear(new Vector3(-1, -1, 0), bounds.Min, 1e-2f);
             AssertNear(new Vector3(10, 1, 11), bounds.Max, 1e-2f);
             Assert.True(pipe.GetVertexPositions(true, false).Length > 0);
+
+            var straight = new Pipe("straight", new List<Vector3> { new Vector3(0, 0, 0), new Vector3(0, 0, 5), new Vector3(0, 0, 10) }, 1, Color.Yellow);
+            objects.Add(straight);
+            AssertNear(new Vector3(1, 1, 10), straight.GetBounds(false, true).Max, 1e-2f);
+
+            // 61 profile points, four vertices a quad: a guide of 300 points needs more than 16-bit indices
+            var helix = Enumerable.Range(0, 300).Select(i => new Vector3((float)Math.Cos(i * 0.1) * 10, (float)Math.Sin(i * 0.1) * 10, i * 0.1f)).ToList();
+            Assert.Throws<ArgumentOutOfRangeException>(() => objects.Add(new Pipe("long", helix, 0.5f, Color.Yellow)));
         }
 
         [Fact]
-        public void LoftGuideOfFewerThanTwoPointsIsRefused()
+        public void LoftFollowsAGivenCurveAndAGuideOfFewerThanTwoPointsIsRefused()
         {
             var objects = TestDevice.Collection();
             var square = new List<Vector3> { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(1, 1, 0), new Vector3(-1, 1, 0) };
+            var guide = new SmoothCurve("guide", new List<Vector3> { new Vector3(0, 0, 0), new Vector3(0, 0, 6) }, Color.Cyan, 1);
+            var onCurve = new Loft("onCurve", guide, square, Color.Green);
+            objects.Add(onCurve);
+            AssertNear(new Vector3(1, 1, 6), onCurve.GetBounds(false, true).Max, 1e-2f);
+
             var loft = new Loft("loft", new List<Vector3> { Vector3.Zero }, square, Color.Red);
 
             Assert.Throws<ArgumentException>(() => objects.Add(loft));
@@ -161,6 +185,12 @@ namespace MileNia.GaltaRa.Tests
                     top++;
             Assert.Equal(4, top);
             Assert.Same(door, objects["door"]);
+
+            // two points in a row on one edge: the top face is still the two triangles of the rectangle
+            var dotted = new GapWall("dotted", new List<Vector3> { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(4, 0, 0), new Vector3(6, 0, 0), new Vector3(6, 1, 0), new Vector3(0, 1, 0) }, 3);
+            objects.Add(dotted);
+            triangles = dotted.GetVertexPositions(true, false);
+            Assert.Equal(2, Enumerable.Range(0, triangles.Length / 3).Count(t => triangles.Skip(t * 3).Take(3).All(v => v.Z == 3)));
         }
 
         [Fact]
@@ -187,6 +217,7 @@ namespace MileNia.GaltaRa.Tests
             Assert.Same(child, objects["child"]);
             AssertNear(new Vector3(1, 2, 0), child.AbsoluteLocation);
             parent.Location = new Vector3(5, 0, 0);
+            AssertNear(new Vector3(4.5f, 1.5f, -0.5f), child.GetBounds(false, true).Min);
             AssertNear(new Vector3(5, 2, 0), child.AbsoluteLocation);
 
             var late = new Sphere("late", 1, 3, Vector3.Zero, Color.Red);
@@ -196,6 +227,13 @@ namespace MileNia.GaltaRa.Tests
             Assert.Null(objects["late"]);
 
             objects.Remove(parent);
+            Assert.Empty(objects);
+            parent.Satellites.Add(new Box("after", Vector3.Zero, Vector3.One, Color.Red));
+            Assert.Empty(objects);
+
+            objects.Add(child);
+            objects.Clear();
+            child.Satellites.Add(new Box("afterClear", Vector3.Zero, Vector3.One, Color.Red));
             Assert.Empty(objects);
         }
 

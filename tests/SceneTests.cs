@@ -153,10 +153,12 @@ namespace MileNia.GaltaRa.Tests
 
             AddBox("a", new Vector3(20, 5, 0));
             AddBox("b", new Vector3(30, -5, 10));
+            AddBox("hidden", new Vector3(-100, 0, 0)).IsVisible = false;
             Scene.AddPrimitive(PrimitiveKind.Point, true);
             Paint();
 
             BoundingBox bounds = Scene.GetBounds();
+            Assert.Equal(new Vector3(19, -6, -1), bounds.Min);
             Vector3 centre = OnScreen((bounds.Min + bounds.Max) / 2);
             Assert.Equal(Host.ClientSize.Width / 2f, centre.X, 0);
             Assert.Equal(Host.ClientSize.Height / 2f, centre.Y, 0);

@@ -153,12 +153,12 @@ namespace App.Cameras {
         public Vector3 ProjectToSphere(Vector2 p) {
 
             Vector3 point = new Vector3(p.X, p.Y, 0f);
-            float P2 = p.Length();
+            float P2 = p.LengthSquared();
 
             //Are we on the trackball?
             if (P2 < 1.0f) {
 
-                point.Z = 1 - P2;
+                point.Z = (float)Math.Sqrt(1 - P2);
 
             } else {
                 //no, so scale back towards the trackball

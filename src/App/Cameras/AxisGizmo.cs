@@ -34,8 +34,8 @@ namespace App.Cameras
         public override void Draw(BasicEffect effect)
         {
             ApplyEffect(effect);
-            // Vertex colours are drawn unlit. Lighting is set back to true afterwards, whatever it
-            // was before.
+            // Vertex colours are drawn unlit. Lighting is set back afterwards to what it was.
+            bool lighting = effect.LightingEnabled;
             effect.LightingEnabled = false;
             foreach (EffectPass pass in _effect.CurrentTechnique.Passes)
             {
@@ -58,7 +58,7 @@ namespace App.Cameras
                 _fontBatch.DrawString(_font, "Z", new Vector2(temp.X, temp.Y), Color.White);
                 _fontBatch.End();
             }
-            effect.LightingEnabled = true;
+            effect.LightingEnabled = lighting;
             DrawSelection(effect);
         }
 

@@ -11,11 +11,11 @@ namespace App.Cameras
             this ICollection<MileNia.GaltaRa.SceneObject> sceneObjects,
             bool recursive = true)
         {
-            if (sceneObjects.Count <= 0)
+            if (!sceneObjects.Any(sceneObject => sceneObject.IsVisible))
                 return new BoundingBox();
 
             var bounds =
-                sceneObjects.FirstOrDefault().GetBounds(recursive, true);
+                sceneObjects.First(sceneObject => sceneObject.IsVisible).GetBounds(recursive, true);
 
             foreach (var sceneObject in sceneObjects)
             {

@@ -72,6 +72,7 @@ namespace App.Cameras
 
             Matrix projection = _effect.Projection;
             Matrix view = _effect.View;
+            bool lighting = _effect.LightingEnabled;
 
             _effect.View = Matrix.CreateLookAt(new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0, 0, -3000), Vector3.Up);
             _effect.Projection = Matrix.CreateOrthographic(SceneGlobals.RenderControl.ClientSize.Width, SceneGlobals.RenderControl.ClientSize.Height, 0.0f, 3000.0f);
@@ -94,7 +95,7 @@ namespace App.Cameras
                 _device.DrawUserPrimitives(PrimitiveType.TriangleList, _vertices, 0, 2);
             }
 
-            _effect.LightingEnabled = true;
+            _effect.LightingEnabled = lighting;
             _effect.View = view;
             _effect.Projection = projection;
         }

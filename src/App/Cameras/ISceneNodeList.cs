@@ -52,6 +52,8 @@ namespace App.Cameras
 
 		public void Clear()
 		{
+			foreach (SceneObject item in new List<SceneObject>(this.items.Values))
+				this.Remove(item);
 			this.items.Clear();
 		}
 

@@ -132,6 +132,12 @@ namespace App.Cameras
 
         public void Clear()
         {
+            foreach (SceneObject obj in _dict.Values)
+            {
+                obj.Satellites.ItemAdded -= OnAdded;
+                obj.Satellites.ItemRemoved -= OnRemoved;
+                obj.PropertyChanged -= OnTransformsChanged;
+            }
             _dict.Clear();
             _cache.Clear();
 
@@ -150,7 +156,7 @@ namespace App.Cameras
 
         public bool Remove(SceneObject item)
         {
-            if (item == null)
+            if (item == null || !Contains(item))
                 return false;
 
             IsDirty = true;
@@ -170,6 +176,9 @@ namespace App.Cameras
                 {
                     SceneObject obj = t.Pop();
                     bool tmp = _dict.Remove(obj.Id);
+                    obj.Satellites.ItemAdded -= OnAdded;
+                    obj.Satellites.ItemRemoved -= OnRemoved;
+                    obj.PropertyChanged -= OnTransformsChanged;
                     
                     foreach (SceneObject o in obj.Satellites)
                         t.Push(o);                    

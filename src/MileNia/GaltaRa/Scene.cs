@@ -345,6 +345,7 @@ namespace MileNia.GaltaRa {
                 String s = "faces : " + (vertexCount/3);
                 batch.DrawString(font, s, new Vector2(10, 10), Color.White);
                 batch.End();
+                batch.Dispose();
             }
         }
 
@@ -390,6 +391,7 @@ namespace MileNia.GaltaRa {
                 if (f == -1) continue;
                 pd.Add(new HitResult(f, o));
             }
+            effect.Dispose();
 
             //All set, we just select the closest item that is colliding with our ray from the above code.
             if (pd.Count <= 0) return null;

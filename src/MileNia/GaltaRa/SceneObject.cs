@@ -211,6 +211,7 @@ namespace MileNia.GaltaRa
 			set
 			{
 				_scale = value;
+				UpdateTransforms();
 				NotifyPropertyChanged(true);
 			}
 		}
@@ -254,6 +255,7 @@ namespace MileNia.GaltaRa
 						partial = partial * current.LocalTransform;
 					}
 					_absoluteTransfrom = partial;
+					_absoluteLocation = Vector3.Transform(Vector3.Zero, partial);
 					_isDirty = false;
 					return _absoluteTransfrom;
 				}
@@ -546,7 +548,7 @@ namespace MileNia.GaltaRa
 		public virtual int CompareTo(ISceneNode other)
 		{
 			if (Id.Equals(other.Id)) { return 0; }
-			if (!IsVisible) return -1;
+			if (!IsVisible) return other.IsVisible ? -1 : 0;
 			if (!other.IsVisible) return 1;
 
 			Matrix view = Matrix.Identity;

@@ -216,6 +216,8 @@ namespace MileNia.GaltaRa.Geometric
         public override void SetImage(Image texture)
         {
             base.SetImage(texture);
+            if (_textureBitmap != null)
+                _textureBitmap.Dispose();
             _textureBitmap = new Bitmap(texture);
             const int reduceSize = 1024;
             var maxEdge = Math.Max(_textureBitmap.Size.Width, _textureBitmap.Size.Height);
@@ -231,6 +233,7 @@ namespace MileNia.GaltaRa.Geometric
                     g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     g.DrawImage(_textureBitmap, 0, 0, destTexture.Width, destTexture.Height);
                 }
+                _textureBitmap.Dispose();
                 _textureBitmap = destTexture;
             }
             NotifyPropertyChanged(true);
@@ -253,10 +256,11 @@ namespace MileNia.GaltaRa.Geometric
             }
             else if (_textureBitmap != null)
             {
+                BitmapData bitmapData = null;
                 try
                 {
                     _texture = new Texture2D(device, _textureBitmap.Width, _textureBitmap.Height, false, SurfaceFormat.Color);
-                    var bitmapData = _textureBitmap.LockBits(new System.Drawing.Rectangle(0, 0, _textureBitmap.Width, _textureBitmap.Height),
+                    bitmapData = _textureBitmap.LockBits(new System.Drawing.Rectangle(0, 0, _textureBitmap.Width, _textureBitmap.Height),
                                                              ImageLockMode.ReadOnly, _textureBitmap.PixelFormat);
                     var content = new byte[bitmapData.Height * bitmapData.Stride];
                     Marshal.Copy(bitmapData.Scan0, content, 0, content.Length);
@@ -271,10 +275,16 @@ namespace MileNia.GaltaRa.Geometric
                     }
                     _texture.SetData(data);
                     _textureBitmap.UnlockBits(bitmapData);
+                    _textureBitmap.Dispose();
                     _textureBitmap = null;
                 }
                 catch
                 {
+                    // A half-filled texture is not kept, and the bitmap is unlocked for the next try.
+                    if (bitmapData != null)
+                        _textureBitmap.UnlockBits(bitmapData);
+                    _texture = null;
+                    throw;
                 }
             }
         }

@@ -385,7 +385,7 @@ namespace MileNia.GaltaRa.Geometric
             {
                 if (TriangulationUtil.Orient2d(points[i - 1], points[i], points[i + 1]) !=
                     Orientation.Collinear) continue;
-                points.RemoveAt(i);
+                points.RemoveAt(i--);
             }
         }
 

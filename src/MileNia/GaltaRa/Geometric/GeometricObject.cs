@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Windows.Forms;
@@ -103,7 +104,7 @@ namespace MileNia.GaltaRa.Geometric
         /// <summary>
         /// Gets the current vertex index
         /// </summary>
-        protected UInt16 CurrentVertex { get { return (ushort)_vertices.Count; } }
+        protected int CurrentVertex { get { return _vertices.Count; } }
 
         /// <summary>
         /// Loads the content and clears the vertex and index data
@@ -236,10 +237,9 @@ namespace MileNia.GaltaRa.Geometric
             BoundingBox boundingBox;
             if (multiplieTransform)
             {
-                Vector3 min = Vector3.Transform(_boundingBox.Min, AbsoluteTransform);
-                Vector3 max = Vector3.Transform(_boundingBox.Max, AbsoluteTransform);
-
-                boundingBox = new BoundingBox(min, max);
+                // All eight corners are transformed, so a rotated or mirrored object keeps a box
+                // that holds it.
+                boundingBox = BoundingBox.CreateFromPoints(_boundingBox.GetCorners().Select(corner => Vector3.Transform(corner, AbsoluteTransform)));
             }
             else
             {

@@ -87,6 +87,8 @@ namespace MileNia.GaltaRa.Geometric
             : base(name)
         {
             _guide = guide;
+            _points = guide.Points;
+            _smoothness = guide.Smoothness;
 
             _color = color;
             _profile = profile;
@@ -171,7 +173,8 @@ namespace MileNia.GaltaRa.Geometric
                 Tangent = NextPoint - CurvePoint;
 
                 Vector3 RotationAxis = Vector3.Cross(DirectionVector, Tangent);
-                RotationAxis.Normalize();
+                if (RotationAxis != Vector3.Zero)
+                    RotationAxis.Normalize();
 
                 float AngleBetweenVectors;
 

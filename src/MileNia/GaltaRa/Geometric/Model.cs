@@ -49,7 +49,7 @@ public sealed class Model : GeometricObject
 				BasicEffect basicEffect = part.Effect as BasicEffect;
 				if (basicEffect != null)
 				{
-					_defEffects.Add(basicEffect, basicEffect.Clone() as BasicEffect);
+					_defEffects[basicEffect] = basicEffect.Clone() as BasicEffect;
 					if (!_isTransparent && basicEffect.Alpha < 1)
 						_isTransparent = true;
 				}
@@ -206,7 +206,7 @@ public sealed class Model : GeometricObject
 				if (basicEffect != null)
 				{
 					Vector3 def = _color == NoColor || basicEffect.Alpha < 1 || basicEffect.EmissiveColor != ChangingEmissive ? _defEffects[basicEffect].DiffuseColor : _color.ToVector3();
-					_diffuseColors.Add(basicEffect, def);
+					_diffuseColors[basicEffect] = def;
 				}
 			}
 		}

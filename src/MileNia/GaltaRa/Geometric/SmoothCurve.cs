@@ -83,6 +83,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _color; }
             set
             {
+                base.Color = value;
                 foreach (Line temp in _segments)
                 {
                     temp.Color = value;
@@ -96,6 +97,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _location; }
             set
             {
+                base.Location = value;
                 foreach (Line temp in _segments)
                 {
                     temp.Location = value;
@@ -109,6 +111,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _pivot; }
             set
             {
+                base.Pivot = value;
                 foreach (Line temp in _segments)
                 {
                     temp.Pivot = value;
@@ -122,6 +125,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _angle; }
             set
             {
+                base.Angle = value;
                 foreach (Line temp in _segments)
                 {
                     temp.Angle = value;
@@ -135,6 +139,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _pivotAngle; }
             set
             {
+                base.PivotAngle = value;
                 foreach (Line temp in _segments)
                 {
                     temp.PivotAngle = value;
@@ -148,6 +153,7 @@ namespace MileNia.GaltaRa.Geometric
             get { return _scale; }
             set
             {
+                base.Scale = value;
                 foreach (Line temp in _segments)
                 {
                     temp.Scale = value;
@@ -158,8 +164,8 @@ namespace MileNia.GaltaRa.Geometric
 
         public override void LoadContent(GraphicsDevice device)
         {
-            // Pushes the stored colour and angle to any existing segments. On first load the
-            // segment list is empty, so these calls do nothing.
+            // Pushes the stored colour and angle to any existing segments. The segments made
+            // below take every stored value themselves.
             Color = _color;
             Angle = _angle;
             
@@ -173,6 +179,11 @@ namespace MileNia.GaltaRa.Geometric
             for (int i = 1; i < _smoothPoints.Count; i++)
             {
                 Line newSegment = new Line(_id + "_Line" + i,_smoothPoints[i-1],_smoothPoints[i],_color);
+                newSegment.Location = _location;
+                newSegment.Pivot = _pivot;
+                newSegment.Angle = _angle;
+                newSegment.PivotAngle = _pivotAngle;
+                newSegment.Scale = _scale;
                 newSegment.LoadContent(device);
                 _segments.Add(newSegment);
             }
