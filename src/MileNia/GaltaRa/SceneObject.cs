@@ -23,7 +23,7 @@ namespace MileNia.GaltaRa
 
 		#region Properties
 
-		#region C0DE
+		#region Not serialized
 		/// <summary>
 		/// In abstract classes - Do not backup in serialization
 		/// </summary>

@@ -70,15 +70,15 @@ namespace MileNia.GaltaRa.Geometric
         /// </summary>
         ~GeometricObject()
         {
-            Dispose2(false);
+            Dispose(false);
         }
 
         /// <summary>
         /// To avoid lack of control, we enforce the disposal of vertex and index buffers
         /// </summary>
-        public void Dispose3()
+        public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
             // The buffers are already released, so the finalizer has no work left.
             GC.SuppressFinalize(this);
         }
@@ -87,10 +87,10 @@ namespace MileNia.GaltaRa.Geometric
         /// To avoid lack of control, we enforce the disposal of vertex and index buffers
         /// </summary>
         /// <param name="disposing"></param>
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             // From the finalizer the buffers are left alone. They are released only through
-            // Dispose3.
+            // Dispose().
             if (!disposing)
                 return;
 

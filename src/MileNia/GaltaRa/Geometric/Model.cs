@@ -111,15 +111,15 @@ public sealed class Model : GeometricObject
 			for (int i = 0; i < parts; i++)
 			{
 				ModelMeshPart part = mesh.MeshParts[i];
-				BasicEffect basicEffect2 = part.Effect as BasicEffect;
-				if (basicEffect2 != null)
+				BasicEffect partEffect = part.Effect as BasicEffect;
+				if (partEffect != null)
 				{
 
-					BasicEffect effect = _defEffects[basicEffect2];
+					BasicEffect effect = _defEffects[partEffect];
 					effect.World = _boneTransforms[mesh.ParentBone.Index] * AbsoluteTransform * _effect.World;
 					effect.View = basicEffect.View;
 					effect.Projection = basicEffect.Projection;
-					effect.DiffuseColor = (Selected ? _diffuseColors[basicEffect2] * basicEffect.DiffuseColor : _diffuseColors[basicEffect2]);
+					effect.DiffuseColor = (Selected ? _diffuseColors[partEffect] * basicEffect.DiffuseColor : _diffuseColors[partEffect]);
 					effect.LightingEnabled = true;
 					effect.EnableDefaultLighting();
 					effect.DirectionalLight0.Direction = Vector3.Transform(Vector3.Left, viewTranspose);
