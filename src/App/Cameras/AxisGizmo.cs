@@ -62,13 +62,13 @@ namespace App.Cameras
             DrawSelection(effect);
         }
 
-        public override BoundingBox GetBounds(bool localOnly, bool timesTransformation)
+        public override BoundingBox GetBounds(bool includeSatellites, bool multiplyTransform)
         {
             BoundingBox output;
             // Starts as a zero box at the origin, so the origin is always inside the result.
             output = new BoundingBox();
 
-            if (localOnly)
+            if (includeSatellites)
             {
                 output = BoundingBox.CreateMerged(output, GeometryHelper.GetCombinedBounds(_satellites, true));
             }

@@ -63,7 +63,7 @@ namespace App.Cameras
         void Draw(Microsoft.Xna.Framework.Graphics.BasicEffect effect);
         void DrawSelection(Microsoft.Xna.Framework.Graphics.BasicEffect effect);
         float GetDepthAt(Microsoft.Xna.Framework.Graphics.BasicEffect effect, Int32 x, Int32 y);
-        Microsoft.Xna.Framework.BoundingBox GetBounds(Boolean absolute, Boolean includeSatellites = true);
+        Microsoft.Xna.Framework.BoundingBox GetBounds(Boolean includeSatellites, Boolean multiplyTransform = true);
         void SetImage(String imagePath, Boolean isResource);
         void SetImage(System.Drawing.Image image);
     }

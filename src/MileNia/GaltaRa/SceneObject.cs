@@ -468,13 +468,13 @@ namespace MileNia.GaltaRa
 		/// Get depth at the given position
 		/// </summary>
 		/// <param name="effect">The effect in use</param>
-		/// <param name="width">The horizontal position</param>
-		/// <param name="height">The vertical position</param>
-		public virtual float GetDepthAt(BasicEffect effect, int width, int height) { return -1; }
+		/// <param name="x">The horizontal position</param>
+		/// <param name="y">The vertical position</param>
+		public virtual float GetDepthAt(BasicEffect effect, int x, int y) { return -1; }
 		/// <summary>
 		/// Calculate local bounding box for this object
 		/// </summary>
-		public virtual BoundingBox GetBounds(bool includeScale, bool includePivot = true) { return new BoundingBox(); }
+		public virtual BoundingBox GetBounds(bool includeSatellites, bool multiplyTransform = true) { return new BoundingBox(); }
 		#endregion
 
 		/// <summary>

@@ -230,12 +230,12 @@ namespace MileNia.GaltaRa.Geometric
         /// Gets the bounding box
         /// </summary>
         /// <param name="includeSatellites">true to account its satellites</param>
-        /// <param name="multiplieTransform">true to multiple transform or false to ignore it</param>
+        /// <param name="multiplyTransform">true to multiple transform or false to ignore it</param>
         /// <returns>the bounding box</returns>
-        public override BoundingBox GetBounds(bool includeSatellites, bool multiplieTransform = true)
+        public override BoundingBox GetBounds(bool includeSatellites, bool multiplyTransform = true)
         {
             BoundingBox boundingBox;
-            if (multiplieTransform)
+            if (multiplyTransform)
             {
                 // All eight corners are transformed, so a rotated or mirrored object keeps a box
                 // that holds it.
@@ -259,7 +259,7 @@ namespace MileNia.GaltaRa.Geometric
 
                     // Satellites are asked with includeSatellites true, so nested satellites are
                     // merged too. Invisible ones and non-ISceneNode entries add nothing.
-                    boundingBox = BoundingBox.CreateMerged(boundingBox, obj.GetBounds(true, multiplieTransform));
+                    boundingBox = BoundingBox.CreateMerged(boundingBox, obj.GetBounds(true, multiplyTransform));
                 }
             }
 
@@ -325,7 +325,7 @@ namespace MileNia.GaltaRa.Geometric
         /// Gets vertices
         /// </summary>
         /// <returns></returns>
-        public virtual Vector3[] GetVertexPositions(bool triangles, bool multiplieTransform)
+        public virtual Vector3[] GetVertexPositions(bool triangles, bool multiplyTransform)
         {
             // Positions are read back from the vertex buffer, not from the lists, so this requires
             // CreateBuffers to have run first.
@@ -337,7 +337,7 @@ namespace MileNia.GaltaRa.Geometric
                 Vector3[] vertices = new Vector3[tmpvertices.Length];
                 
                 for (int i = 0; i < tmpvertices.Length; i++)
-                    vertices[i] = multiplieTransform ? Vector3.Transform(tmpvertices[i].Position, AbsoluteTransform) : tmpvertices[i].Position;
+                    vertices[i] = multiplyTransform ? Vector3.Transform(tmpvertices[i].Position, AbsoluteTransform) : tmpvertices[i].Position;
 
                 return vertices;
             }
@@ -349,7 +349,7 @@ namespace MileNia.GaltaRa.Geometric
 
             Vector3[] triangleVertices = new Vector3[_indexBuffer.IndexCount];
             for (int i = 0; i < indices.Length; i++)
-                triangleVertices[i] = multiplieTransform ? Vector3.Transform(tmpvertices[indices[i]].Position, AbsoluteTransform) : tmpvertices[indices[i]].Position;
+                triangleVertices[i] = multiplyTransform ? Vector3.Transform(tmpvertices[indices[i]].Position, AbsoluteTransform) : tmpvertices[indices[i]].Position;
 
             return triangleVertices;
         }

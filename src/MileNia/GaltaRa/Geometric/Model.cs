@@ -55,7 +55,7 @@ public sealed class Model : GeometricObject
 				}
 			}
 		}
-		this.GetBounds();
+		this.ReadBounds();
 		SetDefaultDiffuseColors();
 	}
 
@@ -75,7 +75,7 @@ public sealed class Model : GeometricObject
 	public override void LoadContent(GraphicsDevice device)
 	{
 		base.LoadContent(device);
-		GetBounds();
+		ReadBounds();
 	}
 
 	public override void ApplyEffect(BasicEffect customEffect)
@@ -226,13 +226,13 @@ public sealed class Model : GeometricObject
 		}
 	}
 
-	public override Vector3[] GetVertexPositions(bool worldTransformed, bool scaled)
+	public override Vector3[] GetVertexPositions(bool triangles, bool multiplyTransform)
 	{
 		Dictionary<string, object> curDict = (Dictionary<string, object>)_model.Tag;
 		if (curDict == null)
 			throw new InvalidOperationException("bounding box not found");
 		Vector3[] pts = (Vector3[])curDict[Constants.BoundingPts];
-		if (!scaled)
+		if (!multiplyTransform)
 			return pts;
 		List<Vector3> newList = new List<Vector3>();
 		for (int i = 0; i < pts.Length; i++)
@@ -240,7 +240,7 @@ public sealed class Model : GeometricObject
 		return newList.ToArray();
 	}
 
-	private void GetBounds()
+	private void ReadBounds()
 	{
 		Dictionary<string, object> curDict = (Dictionary<string, object>)_model.Tag;
 		if (curDict == null)
