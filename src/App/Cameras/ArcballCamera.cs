@@ -153,17 +153,17 @@ namespace App.Cameras {
         public Vector3 ProjectToSphere(Vector2 p) {
 
             Vector3 point = new Vector3(p.X, p.Y, 0f);
-            float P2 = p.LengthSquared();
+            float lengthSquared = p.LengthSquared();
 
             //Are we on the trackball?
-            if (P2 < 1.0f) {
+            if (lengthSquared < 1.0f) {
 
-                point.Z = (float)Math.Sqrt(1 - P2);
+                point.Z = (float)Math.Sqrt(1 - lengthSquared);
 
             } else {
                 //no, so scale back towards the trackball
-                point.X = (float)(point.X / Math.Sqrt(P2));
-                point.Y = (float)(point.Y / Math.Sqrt(P2));
+                point.X = (float)(point.X / Math.Sqrt(lengthSquared));
+                point.Y = (float)(point.Y / Math.Sqrt(lengthSquared));
             }
             return point;
         }

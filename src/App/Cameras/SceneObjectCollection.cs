@@ -50,7 +50,7 @@ namespace App.Cameras
                 foreach (var kvp in _dict)
                     kvp.Value.LoadContent(_device);
 
-                DeviceChanged();
+                NotifyChanged();
             }
         }
 
@@ -105,26 +105,26 @@ namespace App.Cameras
                 _dict.Add(obj.Id, obj);
                 obj.Satellites.ItemAdded += OnAdded;
                 obj.Satellites.ItemRemoved += OnRemoved;
-                obj.PropertyChanged += OnTransformsChanged;
+                obj.PropertyChanged += OnPropertyChanged;
 
                 foreach (SceneObject s in obj.Satellites)
                     tmp.Push(s);
             }
 
-            DeviceChanged();
+            NotifyChanged();
         }
 
-        private void OnTransformsChanged(SceneObject sender, bool tmp)
+        private void OnPropertyChanged(SceneObject sender, bool prepareAgain)
         {
-            if (_device != null && tmp)
+            if (_device != null && prepareAgain)
                 sender.LoadContent(_device);
 
             IsDirty = true;
 
-            DeviceChanged();
+            NotifyChanged();
         }
 
-        private void DeviceChanged()
+        private void NotifyChanged()
         {
             if (Changed != null)
                 Changed();
@@ -136,12 +136,12 @@ namespace App.Cameras
             {
                 obj.Satellites.ItemAdded -= OnAdded;
                 obj.Satellites.ItemRemoved -= OnRemoved;
-                obj.PropertyChanged -= OnTransformsChanged;
+                obj.PropertyChanged -= OnPropertyChanged;
             }
             _dict.Clear();
             _cache.Clear();
 
-            DeviceChanged();
+            NotifyChanged();
         }
 
         public bool Contains(SceneObject item)
@@ -178,14 +178,14 @@ namespace App.Cameras
                     bool tmp = _dict.Remove(obj.Id);
                     obj.Satellites.ItemAdded -= OnAdded;
                     obj.Satellites.ItemRemoved -= OnRemoved;
-                    obj.PropertyChanged -= OnTransformsChanged;
+                    obj.PropertyChanged -= OnPropertyChanged;
                     
                     foreach (SceneObject o in obj.Satellites)
                         t.Push(o);                    
                 }
             }
 
-            DeviceChanged();
+            NotifyChanged();
 
             return true;
         }
@@ -232,12 +232,12 @@ namespace App.Cameras
         }
         #endregion
 
-        private void OnRemoved(SceneObject newValue, SceneObject item)
+        private void OnRemoved(SceneObject sender, SceneObject item)
         {
             Remove(item);
         }
 
-        private void OnAdded(SceneObject newValue, SceneObject item)
+        private void OnAdded(SceneObject sender, SceneObject item)
         {
             Add(item);
         }
@@ -259,7 +259,7 @@ namespace App.Cameras
                 if(SelectionChanged!=null)
                     SelectionChanged(so);
 
-                DeviceChanged();
+                NotifyChanged();
             }  
         }
 
@@ -273,7 +273,7 @@ namespace App.Cameras
             if(SelectionChanged!=null)
                 SelectionChanged(null);
 
-            DeviceChanged();
+            NotifyChanged();
         }
 
         public XmlSchema GetSchema()

@@ -365,8 +365,8 @@ namespace MileNia.GaltaRa {
             BoundingSphere boundingSphere = BoundingSphere.CreateFromBoundingBox(GetBounds());
             _worldMatrix = Matrix.CreateTranslation(-boundingSphere.Center);
             SetParamsToEffect();
-            var matrix = new BoundingFrustum( _effect.View * _effect.Projection);
-            Vector3[] vs = matrix.GetCorners();                                                                           
+            var frustum = new BoundingFrustum( _effect.View * _effect.Projection);
+            Vector3[] vs = frustum.GetCorners();                                                                           
             Double angleMax = Math.Acos(Vector3.Dot(Vector3.Normalize(vs[4] - vs[0]), Vector3.Normalize(vs[5] - vs[1])));
             angleMax = Math.Min((Single) Math.PI/16, angleMax/2);
             var distance = (Single) (boundingSphere.Radius/Math.Tan(angleMax));

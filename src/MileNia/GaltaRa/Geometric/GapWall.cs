@@ -414,7 +414,7 @@ namespace MileNia.GaltaRa.Geometric
 
                     var midPoint = (s + ee) / 2;
 
-                    if (!CheckBucketOverGaps(midPoint))
+                    if (!IsOutsideGaps(midPoint))
                         continue;
 
                     var normal = Vector3.Normalize(Vector3.Cross(ss - s, ee - ss));
@@ -428,7 +428,7 @@ namespace MileNia.GaltaRa.Geometric
         /// <summary>
         /// Checks that the midpoint lies outside every gap in the wall.
         /// </summary>
-        private bool CheckBucketOverGaps(Vector3 midPoint)
+        private bool IsOutsideGaps(Vector3 midPoint)
         {
             if (_gaps.Count == 0) return true;
             return _gaps.All(gap => !gap.Box.ContainsPoint(midPoint));
@@ -478,9 +478,9 @@ namespace MileNia.GaltaRa.Geometric
         /// Triangulates a horizontal profile and adds its bottom and top faces.
         /// </summary>
         /// <param name="profile">A horizontal profile.</param>
-        /// <param name="height1">Bottom height of the shape.</param>
-        /// <param name="height2">Height of the shape.</param>
-        protected void BuildProfileWalls(List<Vector3> profile, float height1, float height2)
+        /// <param name="bottomHeight">Bottom height of the shape.</param>
+        /// <param name="topHeight">Height of the shape.</param>
+        protected void BuildProfileWalls(List<Vector3> profile, float bottomHeight, float topHeight)
         {
             if (profile.Count < 3)
                 return;
@@ -505,9 +505,9 @@ namespace MileNia.GaltaRa.Geometric
                 AddIndex(CurrentVertex);
                 AddIndex(CurrentVertex + 1);
                 AddIndex(CurrentVertex + 2);
-                AddVertex(new Vector3((float)t.Points[0].X, (float)t.Points[0].Y, height1), Vector3.Forward);
-                AddVertex(new Vector3((float)t.Points[1].X, (float)t.Points[1].Y, height1), Vector3.Forward);
-                AddVertex(new Vector3((float)t.Points[2].X, (float)t.Points[2].Y, height1), Vector3.Forward);
+                AddVertex(new Vector3((float)t.Points[0].X, (float)t.Points[0].Y, bottomHeight), Vector3.Forward);
+                AddVertex(new Vector3((float)t.Points[1].X, (float)t.Points[1].Y, bottomHeight), Vector3.Forward);
+                AddVertex(new Vector3((float)t.Points[2].X, (float)t.Points[2].Y, bottomHeight), Vector3.Forward);
             }
 
             foreach (var t in polygon.Triangles)
@@ -515,9 +515,9 @@ namespace MileNia.GaltaRa.Geometric
                 AddIndex(CurrentVertex);
                 AddIndex(CurrentVertex + 1);
                 AddIndex(CurrentVertex + 2);
-                AddVertex(new Vector3((float)t.Points[2].X, (float)t.Points[2].Y, height2), Vector3.Backward);
-                AddVertex(new Vector3((float)t.Points[1].X, (float)t.Points[1].Y, height2), Vector3.Backward);
-                AddVertex(new Vector3((float)t.Points[0].X, (float)t.Points[0].Y, height2), Vector3.Backward);
+                AddVertex(new Vector3((float)t.Points[2].X, (float)t.Points[2].Y, topHeight), Vector3.Backward);
+                AddVertex(new Vector3((float)t.Points[1].X, (float)t.Points[1].Y, topHeight), Vector3.Backward);
+                AddVertex(new Vector3((float)t.Points[0].X, (float)t.Points[0].Y, topHeight), Vector3.Backward);
             }
         }
         #endregion

@@ -357,9 +357,9 @@ namespace MileNia.GaltaRa.Geometric
         {
             _profile = new List<Vector3>();
 
-            const int vetexEveryDeg = 6;
+            const int vertexEveryDeg = 6;
 
-            for (int i = 0; i <= 360; i += vetexEveryDeg)
+            for (int i = 0; i <= 360; i += vertexEveryDeg)
                 _profile.Add(new Vector3((float)Math.Cos(MathHelper.ToRadians(i)) * _radius, (float)Math.Sin(MathHelper.ToRadians(i)) * _radius, 0));
         }
 

@@ -84,9 +84,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.Color = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.Color = value;
+                    segment.Color = value;
                 }
             }
         }
@@ -98,9 +98,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.Location = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.Location = value;
+                    segment.Location = value;
                 }
             }
         }
@@ -112,9 +112,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.Pivot = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.Pivot = value;
+                    segment.Pivot = value;
                 }
             }
         }
@@ -126,9 +126,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.Angle = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.Angle = value;
+                    segment.Angle = value;
                 }
             }
         }
@@ -140,9 +140,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.PivotAngle = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.PivotAngle = value;
+                    segment.PivotAngle = value;
                 }
             }
         }
@@ -154,9 +154,9 @@ namespace MileNia.GaltaRa.Geometric
             set
             {
                 base.Scale = value;
-                foreach (Line temp in _segments)
+                foreach (Line segment in _segments)
                 {
-                    temp.Scale = value;
+                    segment.Scale = value;
                 }
             }
         }

@@ -81,10 +81,10 @@ namespace MileNia.GaltaRa.Geometric
                 for (int j = 0; j < horizontalSegments; j++)
                 {
                     float longitude = j * MathHelper.TwoPi / horizontalSegments;
-                    float sinLongitude = (float)Math.Cos(longitude) * cosLatitude;
-                    float cosLongitude = (float)Math.Sin(longitude) * cosLatitude;
+                    float x = (float)Math.Cos(longitude) * cosLatitude;
+                    float z = (float)Math.Sin(longitude) * cosLatitude;
 
-                    Vector3 p = new Vector3(sinLongitude, sinLatitude, cosLongitude);
+                    Vector3 p = new Vector3(x, sinLatitude, z);
 
                     AddVertex(p * _radius, p);
                 }
