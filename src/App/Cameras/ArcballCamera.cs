@@ -81,10 +81,7 @@ namespace App.Cameras {
 
         public Matrix RotationMatrix {
             get {
-                Quaternion o = GetCurrentRotation();
-                Matrix m = Matrix.CreateFromQuaternion(o);
-
-                return m;
+                return Matrix.CreateFromQuaternion(GetCurrentRotation());
             }
         }
 
@@ -201,9 +198,7 @@ namespace App.Cameras {
             float dot = Vector3.Dot(start, end);
             Vector3 cross = Vector3.Cross(start, end);
 
-            Quaternion q = new Quaternion(cross.X, cross.Y, cross.Z, dot);
-
-            return q;
+            return new Quaternion(cross.X, cross.Y, cross.Z, dot);
         }
 
         /// <summary>
@@ -216,11 +211,7 @@ namespace App.Cameras {
 
         public Matrix GetRotationMatrix() {
 
-            Quaternion q = GetCurrentRotation();
-
-            Matrix mat = Matrix.CreateFromQuaternion(q);
-
-            return mat;
+            return Matrix.CreateFromQuaternion(GetCurrentRotation());
         }
 
         #region Events linking

@@ -72,14 +72,13 @@ namespace App.Cameras
             {
                 output = BoundingBox.CreateMerged(output, GeometryHelper.GetCombinedBounds(_satellites, true));
             }
-            BoundingBox temp = output;
             // For example, tips (4.8,-0.1,0), (-0.1,4.8,0) and (0,-0.1,4.8) plus the origin give
             // Min (-0.1,-0.1,0) and Max (4.8,4.8,4.8). This requires LoadContent to have built
             // _lines.
             BoundingBox temp2 = BoundingBox.CreateFromPoints(
                 new[] { _lines[5].Position, _lines[11].Position, _lines[17].Position }
                 );
-            output = BoundingBox.CreateMerged(temp, temp2);
+            output = BoundingBox.CreateMerged(output, temp2);
             return output;
         }
         

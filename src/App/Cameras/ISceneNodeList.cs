@@ -140,8 +140,7 @@ namespace App.Cameras
 			{
 				if (reader.LocalName == "SceneObject")
 				{
-					object obj = xmlSerializer.Deserialize(reader);
-                    this.AddUntyped(obj);
+                    this.AddUntyped(xmlSerializer.Deserialize(reader));
 				}
 				else
 				{
@@ -158,9 +157,7 @@ namespace App.Cameras
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<string, SceneObject> keyValuePair = enumerator.Current;
-					SceneObject value = keyValuePair.Value;
-					xmlSerializer.Serialize(writer, value);
+					xmlSerializer.Serialize(writer, enumerator.Current.Value);
 				}
 			}
 		}

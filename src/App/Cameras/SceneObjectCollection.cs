@@ -165,7 +165,7 @@ namespace App.Cameras
 
             if(parent != null && parent.Satellites.Contains(item))
             {
-                bool tmp = parent.Satellites.Remove(item);                
+                parent.Satellites.Remove(item);                
             }
             else
             {
@@ -175,7 +175,7 @@ namespace App.Cameras
                 while (t.Count > 0)
                 {
                     SceneObject obj = t.Pop();
-                    bool tmp = _dict.Remove(obj.Id);
+                    _dict.Remove(obj.Id);
                     obj.Satellites.ItemAdded -= OnAdded;
                     obj.Satellites.ItemRemoved -= OnRemoved;
                     obj.PropertyChanged -= OnPropertyChanged;
@@ -295,8 +295,7 @@ namespace App.Cameras
             {
                 if (reader.LocalName == "SceneObject")
                 {
-                    object o = ds.Deserialize(reader);
-                    AddUntyped(o);                    
+                    AddUntyped(ds.Deserialize(reader));                    
                 }
                 else
                 {

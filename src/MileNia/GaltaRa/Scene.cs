@@ -110,7 +110,7 @@ namespace MileNia.GaltaRa {
         [XmlIgnore]
         public GraphicsDevice Device {
             get { return _device; }
-            set { Boolean a = Initialize(value); }
+            set { Initialize(value); }
         }
 
         /// <summary>
@@ -238,10 +238,10 @@ namespace MileNia.GaltaRa {
             SceneGlobals.RenderControl = _host;
             if (e.Button == MouseButtons.Left) {
                 try {
-                    ISceneNode o = PickItemAt(e.X, e.Y);
+                    PickItemAt(e.X, e.Y);
                 }
                 catch (Exception ex) {
-                    DialogResult r = MessageBox.Show((ex.Message + "\n\ndo you want to see error detail?" + ex.TargetSite), Assembly.GetExecutingAssembly().FullName);
+                    MessageBox.Show((ex.Message + "\n\ndo you want to see error detail?" + ex.TargetSite), Assembly.GetExecutingAssembly().FullName);
                 }
             }
             else if (e.Button == MouseButtons.Right) {
@@ -277,8 +277,7 @@ namespace MileNia.GaltaRa {
         public Viewport Viewport {
             get {
                 Viewport v = new Viewport { X = 0, Y = 0 };
-                System.Drawing.Size s = _host.ClientSize;
-                v.Width = s.Width;
+                v.Width = _host.ClientSize.Width;
                 v.Height = _host.ClientSize.Height;
                 v.MinDepth = 0;
                 v.MaxDepth = 1.0f;

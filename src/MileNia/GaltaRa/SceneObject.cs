@@ -320,7 +320,7 @@ namespace MileNia.GaltaRa
 				{
 					_parent = value;
 				}
-				else if ((object)value == (object)Parent)
+				else if (value == Parent)
 				{
 					// Don't do anything; The current object is already linked to this parent
 				}
@@ -519,9 +519,7 @@ namespace MileNia.GaltaRa
 			float fac = 0;
 			if (this["Selection Factor"] != null) { fac = (float)this["Selection Factor"]; }
 
-			var graphicsDevice = ((GraphicsResource)effect).GraphicsDevice;
-			var newRasterizerState = new RasterizerState { DepthBias = fac, SlopeScaleDepthBias = fac, ScissorTestEnable = true, MultiSampleAntiAlias = true, FillMode = WireFrame ? FillMode.WireFrame : FillMode.Solid };
-			graphicsDevice.RasterizerState = newRasterizerState;
+			effect.GraphicsDevice.RasterizerState = new RasterizerState { DepthBias = fac, SlopeScaleDepthBias = fac, ScissorTestEnable = true, MultiSampleAntiAlias = true, FillMode = WireFrame ? FillMode.WireFrame : FillMode.Solid };
 		}
 		/// <summary>
 		/// Draws the current object with a previously assigned effect
@@ -542,7 +540,7 @@ namespace MileNia.GaltaRa
 			_device.BlendState = BlendState.Opaque;
 
 			if (this["Selection Factor"] != null)
-			{ ((GraphicsResource)effect).GraphicsDevice.RasterizerState = new RasterizerState { ScissorTestEnable = true, MultiSampleAntiAlias = true }; }
+			{ effect.GraphicsDevice.RasterizerState = new RasterizerState { ScissorTestEnable = true, MultiSampleAntiAlias = true }; }
 		}
 
 		public virtual int CompareTo(ISceneNode other)

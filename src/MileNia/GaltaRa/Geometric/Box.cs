@@ -271,7 +271,7 @@ namespace MileNia.GaltaRa.Geometric
                         var g = content[index + 1];
                         var b = content[index + 2];
                         var a = content[index + 3];
-                        data[index == 0 ? 0 : index / 4] = a << 24 | r << 16 | g << 8 | b;
+                        data[index / 4] = a << 24 | r << 16 | g << 8 | b;
                     }
                     _texture.SetData(data);
                     _textureBitmap.UnlockBits(bitmapData);

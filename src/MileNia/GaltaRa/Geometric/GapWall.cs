@@ -203,8 +203,8 @@ namespace MileNia.GaltaRa.Geometric
         {
             if (_gaps.Contains(gap))
             {
-                var satellite = Satellites.Remove(gap.Box);
-                var state = _gaps.Remove(gap);
+                Satellites.Remove(gap.Box);
+                _gaps.Remove(gap);
                 if (update)
                     NotifyPropertyChanged(true);
             }

@@ -174,7 +174,7 @@ public sealed class Model : GeometricObject
 		{
 			if (!string.IsNullOrEmpty(str))
 				throw new Exception(str);
-			var di = Directory.CreateDirectory(SceneGlobals.Content.RootDirectory + Constants.Backslash + modelDirLoc);
+			Directory.CreateDirectory(SceneGlobals.Content.RootDirectory + Constants.Backslash + modelDirLoc);
 			var dest = SceneGlobals.Content.RootDirectory + Constants.Backslash + modelDirLoc + shortModelName + Constants.XnbExt;
 			File.Copy(builder.BinariesDir + Constants.Backslash + shortModelName + Constants.XnbExt, dest, overwrite);
 			Cursor.Current = oldCurs;
