@@ -274,7 +274,7 @@ namespace MileNia.GaltaRa.Geometric
         {
             // Indices are stored as 16-bit values, so a vertex id above 65535 cannot be
             // represented and is rejected rather than wrapped.
-            if (vertexId > 65535)
+            if (vertexId > ushort.MaxValue)
                 throw new ArgumentOutOfRangeException("Vertex buffer is over maximum size, please use multiple geometries");
 
             _indices.Add((ushort)vertexId);
