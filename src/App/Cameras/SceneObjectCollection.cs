@@ -92,12 +92,12 @@ namespace App.Cameras
 
             if (this[item.Id] != null) Remove(item);
 
-            Stack<SceneObject> tmp = new Stack<SceneObject>();
-            tmp.Push(item);
+            Stack<SceneObject> stack = new Stack<SceneObject>();
+            stack.Push(item);
 
-            while (tmp.Count > 0)
+            while (stack.Count > 0)
             {
-                SceneObject obj = tmp.Pop();
+                SceneObject obj = stack.Pop();
 
                 if (_device != null)
                     obj.LoadContent(_device);
@@ -108,7 +108,7 @@ namespace App.Cameras
                 obj.PropertyChanged += OnPropertyChanged;
 
                 foreach (SceneObject s in obj.Satellites)
-                    tmp.Push(s);
+                    stack.Push(s);
             }
 
             NotifyChanged();
@@ -169,19 +169,19 @@ namespace App.Cameras
             }
             else
             {
-                Stack<SceneObject> t = new Stack<SceneObject>();
-                t.Push(item);
+                Stack<SceneObject> stack = new Stack<SceneObject>();
+                stack.Push(item);
 
-                while (t.Count > 0)
+                while (stack.Count > 0)
                 {
-                    SceneObject obj = t.Pop();
+                    SceneObject obj = stack.Pop();
                     _dict.Remove(obj.Id);
                     obj.Satellites.ItemAdded -= OnAdded;
                     obj.Satellites.ItemRemoved -= OnRemoved;
                     obj.PropertyChanged -= OnPropertyChanged;
                     
                     foreach (SceneObject o in obj.Satellites)
-                        t.Push(o);                    
+                        stack.Push(o);                    
                 }
             }
 

@@ -81,7 +81,7 @@ namespace MileNia.GaltaRa {
             _light2 = Vector3.Down;
 
             _sceneObjects.Device = _device;
-            _sceneObjects.Changed += OnSelectedStateChanged;
+            _sceneObjects.Changed += OnSceneObjectsChanged;
             _sceneObjects.SelectionChanged += HandleObjectSelected;
 
             return true;
@@ -202,7 +202,7 @@ namespace MileNia.GaltaRa {
             set {
                 _sceneObjects = value;
                 if (_sceneObjects != null) {
-                    _sceneObjects.Changed += OnSelectedStateChanged;
+                    _sceneObjects.Changed += OnSceneObjectsChanged;
                     _sceneObjects.SelectionChanged += HandleObjectSelected;
                 }
                 Update();
@@ -285,7 +285,7 @@ namespace MileNia.GaltaRa {
             }
         }
 
-        private void OnSelectedStateChanged() {
+        private void OnSceneObjectsChanged() {
             Update();
         }
 
@@ -377,7 +377,7 @@ namespace MileNia.GaltaRa {
             if ((Control.ModifierKeys != Keys.Shift) && (Control.ModifierKeys != Keys.Control))
                 ResetSelection();
 
-            var pd = new List<HitResult>();                             // sorted by distances
+            var hits = new List<HitResult>();                             // sorted by distances
 
             var effect = (BasicEffect) _effect.Clone();
             effect.World = _worldMatrix;
@@ -386,18 +386,18 @@ namespace MileNia.GaltaRa {
                 if (!o.IsSelectable) continue;
                 if (!o.IsVisible) continue;
 
-                var f = o.GetDepthAt(effect, mx, my);
-                if (f == -1) continue;
-                pd.Add(new HitResult(f, o));
+                var depth = o.GetDepthAt(effect, mx, my);
+                if (depth == -1) continue;
+                hits.Add(new HitResult(depth, o));
             }
             effect.Dispose();
 
             //All set, we just select the closest item that is colliding with our ray from the above code.
-            if (pd.Count <= 0) return null;
-            pd.Sort();
-            _sceneObjects.SetSelected(pd[0].SceneObject, !pd[0].SceneObject.IsSelected);
-            _lastHitObject = pd[0].SceneObject;
-            return pd[0].SceneObject;
+            if (hits.Count <= 0) return null;
+            hits.Sort();
+            _sceneObjects.SetSelected(hits[0].SceneObject, !hits[0].SceneObject.IsSelected);
+            _lastHitObject = hits[0].SceneObject;
+            return hits[0].SceneObject;
         }
 
         internal void HandleObjectSelected(ISceneNode s) {
@@ -427,7 +427,7 @@ namespace MileNia.GaltaRa {
         public void Merge(IScene source) {
             _sceneObjects = source.SceneObjects;
             _sceneObjects.Device = _device;
-            _sceneObjects.Changed += OnSelectedStateChanged;
+            _sceneObjects.Changed += OnSceneObjectsChanged;
             _sceneObjects.SelectionChanged += HandleObjectSelected;
         }
 
